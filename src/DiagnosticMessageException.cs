@@ -1,0 +1,34 @@
+using System;
+using TFlex.Model;
+
+namespace WELBETOR.Plugins.Intergration
+{
+    /// <summary>
+    /// Carries a message meant for the document's diagnostics list as an error entry.
+    /// </summary>
+    class DiagnosticMessageException : Exception
+    {
+        public DiagnosticMessageException(string message) : base(message)
+        {
+
+        }
+
+        public void ShowMessage(TFlex.Model.Document document)
+        {
+            document.Diagnostics.Add(new TFlex.Model.DiagnosticsMessage(TFlex.Model.DiagnosticsMessageType.Error, Message));
+        }
+
+        public void ShowMessage()
+        {
+            // Does nothing when no document is active, so the message is then lost.
+            TFlex.Application.ActiveDocument?.Diagnostics?.Add(new TFlex.Model.DiagnosticsMessage(TFlex.Model.DiagnosticsMessageType.Error, Message));
+        }
+
+        public static void ShowMessage(Exception ex)
+        {
+            // Uses the full ToString, so the type and stack trace reach the diagnostics too.
+            var m = new DiagnosticMessageException(ex.ToString());
+            m.ShowMessage();
+        }
+    }
+}
