@@ -31,4 +31,15 @@ namespace WELBETOR.Plugins.Intergration
             m.ShowMessage();
         }
     }
+
+    static class ExceptionExtensions
+    {
+        /// <summary>
+        /// Shows any exception in the active document's diagnostics, as the static overload does.
+        /// </summary>
+        public static void ShowMessage(this Exception ex)
+        {
+            DiagnosticMessageException.ShowMessage(ex);
+        }
+    }
 }

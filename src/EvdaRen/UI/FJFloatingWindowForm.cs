@@ -309,6 +309,20 @@ namespace WELBETOR.Plugins.Intergration.EvdaRen.UI
 			}
 		}
 
+		private void BtnZoomToSelectedObject_Clicked(object sender, BaseEventArgs e)
+		{
+			// Zooms to the nodes of every image link of the import, selected or not.
+			if (TFlex.Application.ActiveDocument.ActiveView is View3D view3D && SelectedObject != null)
+			{
+				IEnumerable<uint> nodes = SelectedObject.GetImageNodeLinks().Select((IImageNodeLink x) => x.NodeId);
+				FloatVector[] array = SelectedObject.GetObjects(nodes).Where((ModelObject x) => x is Node3D).Cast<Node3D>().Select((Node3D n) => new FloatVector(n.Geometry.Point)).ToArray();
+				if (array.Any())
+				{
+					view3D.MoveCameraToContainPoints(array, 0.5, animate: true);
+				}
+			}
+		}
+
 		private void BtnDisplayPreviewwin_Clicked(object sender, BaseEventArgs e)
 		{
 			FJPlugin.FJPreviewFloatingWindow.Visible = true;
