@@ -4,6 +4,7 @@ using System.Linq;
 using TFlex;
 using TFlex.Model;
 using TFlex.Model.Model3D;
+using WELBETOR.Plugins.Intergration.EvdaRen;
 using WELBETOR.Plugins.Intergration.EvdaRen.Importer;
 using Xunit;
 
@@ -124,6 +125,27 @@ namespace EvdaRen.Tests
             finally
             {
                 Host.CancelDialogs = false;
+            }
+        }
+
+        [Fact]
+        public void FragmentMode_ImportsIntoADocumentOfItsOwnAndInsertsThat()
+        {
+            var plugin = (FJPlugin)TestHost.Plugin;
+            plugin.Mode = FJPlugin.ImportMode.ToFragment;
+            try
+            {
+                Document document = TestHost.Import();
+
+                Fragment3D fragment = Assert.Single(document.GetObjects().OfType<Fragment3D>());
+                Assert.Equal(Path.Combine(TestHost.Folder(document), "Evdaren Imports", "scan", "scan.grb"), fragment.FullFilePath);
+                Assert.Equal(3, fragment.GetFragmentDocument(true).GetAttributes().GetIntAttribute("fj-nodecount"));
+                Assert.Equal(new[] { true, true, false }, fragment.Reference.Cast<ReferenceNode3D>().Select(x => x.VisibleInScene));
+                Assert.Empty(TestHost.Nodes(document));
+            }
+            finally
+            {
+                plugin.Mode = FJPlugin.ImportMode.ToDocument;
             }
         }
 

@@ -66,6 +66,7 @@ namespace EvdaRen.Tests
             Assert.Equal(1, attributes.GetIntAttribute("fj-fragment"));
             Assert.Equal(3, attributes.GetIntAttribute("fj-nodecount"));
             Assert.Equal(nodes.Select(x => x.Name), Enumerable.Range(0, 3).Select(i => attributes.GetTextAttribute("fj-nodename-" + i)));
+            Assert.Equal(new[] { "Detail", "Übersicht", "" }, Enumerable.Range(0, 3).Select(i => attributes.GetTextAttribute("fj-nodetype-" + i)));
             Assert.Single(document.GetObjects().OfType<Path3D>());
             Assert.All(document.GetObjects().OfType<Object3D>(), x => Assert.True(x.External));
             Assert.Empty(document.Diagnostics);

@@ -78,7 +78,7 @@ namespace WELBETOR.Plugins.Intergration.EvdaRen.Processor
         string type = string.Format("fj-nodetype-{0}", counter);
 
         attr.SetTextAttribute(name, node.Name);
-        attr.SetTextAttribute(type, node.GetAttributes().GetTextAttribute("fj-node-type"));
+        attr.SetTextAttribute(type, node.GetAttributes().GetTextAttribute("fj-image-type"));
 
         counter++;
       }
