@@ -27,18 +27,15 @@ namespace TFlex
         }
     }
 
+    /// <summary>The stand-in shows no window, so the wait cursor is not drawn.</summary>
     public class MainWindow
     {
-        public bool IsWaitCursor { get; private set; }
-
         public void StartWaitCursor()
         {
-            IsWaitCursor = true;
         }
 
         public void EndWaitCursor()
         {
-            IsWaitCursor = false;
         }
     }
 }

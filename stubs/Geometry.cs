@@ -38,19 +38,11 @@ namespace TFlex.Model.Model3D.Geometry
         public static Point3D operator *(Point3D point, double factor) => new Point3D(point.X * factor, point.Y * factor, point.Z * factor);
     }
 
+    /// <summary>Only handed to the view, which the stand-in does not render.</summary>
     public struct FloatVector
     {
         public FloatVector(BasePoint3D point)
         {
-            X = (float)point.X;
-            Y = (float)point.Y;
-            Z = (float)point.Z;
         }
-
-        public float X { get; }
-
-        public float Y { get; }
-
-        public float Z { get; }
     }
 }

@@ -28,9 +28,7 @@ namespace TFlex
             {
                 try
                 {
-                    if (plugin.CreateControl(window.Id, out var control))
-                        window.Control = control;
-                    else
+                    if (!plugin.CreateControl(window.Id, out _))
                         Reports.Add($"{factory.Name}: no control for panel {window.Id}");
                 }
                 catch (Exception ex)

@@ -145,14 +145,11 @@ namespace TFlex.Model.Model3D
         public static IEnumerable<Node3D> GetNodes3D(Document document) => document.GetObjects().OfType<Node3D>();
     }
 
+    /// <summary>The stand-in renders nothing, so the camera does not move.</summary>
     public class View3D : View
     {
-        /// <summary>The points the camera was last moved to show; the stand-in renders nothing.</summary>
-        public FloatVector[] CameraPoints { get; private set; }
-
         public void MoveCameraToContainPoints(FloatVector[] points, double margin, bool animate)
         {
-            CameraPoints = points;
         }
     }
 }

@@ -42,7 +42,7 @@ namespace TFlex
 
         protected PluginFloatingWindow CreateFloatingWindow(uint id, string name, FloatingWindowParameters parameters)
         {
-            var window = new PluginFloatingWindow(id, name) { Visible = parameters == FloatingWindowParameters.DefaultVisible };
+            var window = new PluginFloatingWindow(id) { Visible = parameters == FloatingWindowParameters.DefaultVisible };
             FloatingWindows.Add(window);
             return window;
         }
@@ -96,24 +96,18 @@ namespace TFlex
 
     public class PluginFloatingWindow
     {
-        internal PluginFloatingWindow(uint id, string name)
+        internal PluginFloatingWindow(uint id)
         {
             Id = id;
-            Name = name;
         }
 
         public uint Id { get; }
-
-        public string Name { get; }
 
         public bool Visible { get; set; }
 
         public string Caption { get; set; }
 
         public Icon Icon { get; set; }
-
-        /// <summary>The control the plug-in handed over for this panel, null until it did.</summary>
-        public PropertiesWindowFormBase Control { get; internal set; }
     }
 
     public class RibbonTab
@@ -181,13 +175,11 @@ namespace TFlex
 
     public class ImportFilter
     {
-        internal ImportFilter(Plugin plugin, string expression, uint id, string description, string group)
+        internal ImportFilter(Plugin plugin, string expression, uint id)
         {
             Plugin = plugin;
             Expression = expression;
             Id = id;
-            Description = description;
-            Group = group;
         }
 
         public Plugin Plugin { get; }
@@ -196,10 +188,6 @@ namespace TFlex
         public string Expression { get; }
 
         public uint Id { get; }
-
-        public string Description { get; }
-
-        public string Group { get; }
     }
 
     public class ShowingImportExportDialogEventArgs : EventArgs
@@ -215,7 +203,7 @@ namespace TFlex
 
         public void AddFilter(string expression, uint id, string description, string group)
         {
-            Filters.Add(new ImportFilter(_plugin, expression, id, description, group));
+            Filters.Add(new ImportFilter(_plugin, expression, id));
         }
     }
 
