@@ -25,7 +25,9 @@ namespace EvdaRen.Tests
             Assert.Equal(new Guid("ff10733a-01f0-40d2-8bbe-a18fb5f6622b"), factory.ID);
 
             Plugin plugin = TestHost.Plugin;
-            Assert.Equal("EvdaRen Export", Assert.Single(plugin.Commands).Value.Prompt);
+            var command = Assert.Single(plugin.Commands).Value;
+            Assert.Equal("EvdaRen Export", command.Prompt);
+            Assert.NotNull(command.SmallIcon);
             Assert.Collection(plugin.FloatingWindows,
                 x => { Assert.Equal("Evdaren", x.Caption); Assert.True(x.Visible); },
                 x => { Assert.Equal("Evdaren Vorschau", x.Caption); Assert.False(x.Visible); });

@@ -3,7 +3,7 @@
 //   Host.exe DOCUMENT                          the plug-in's import command, with its own file dialog
 //   Host.exe DOCUMENT --fragment SAVED.grb     inserts a document saved by an import as a fragment
 // DOCUMENT is opened, or created empty and saved when it does not exist. Exit code: 0 done,
-// 1 the import was refused (see the diagnostics), 2 wrong arguments, 3 the plug-in threw.
+// 1 nothing was imported (see the diagnostics), 2 wrong arguments, 3 the plug-in threw.
 using System;
 using System.IO;
 using System.Linq;
@@ -61,12 +61,13 @@ static class Program
             return 3;
         }
 
-        PrintDocument(document);
+        bool imported = PrintDocument(document);
         document.Save();
-        return document.Diagnostics.Any() ? 1 : 0;
+        return imported ? 0 : 1;
     }
 
-    static void PrintDocument(Document document)
+    /// <summary>Prints what the import left in the document; false when it was refused.</summary>
+    static bool PrintDocument(Document document)
     {
         document.Diagnostics.ForEach(x => Console.WriteLine($"diagnostics {x.Type}: {x.Text}"));
         foreach (Node3D node in Document3D.GetNodes3D(document))
@@ -84,6 +85,11 @@ static class Program
         Console.WriteLine($"fj-fragment={documentAttributes.GetIntAttribute("fj-fragment")} fj-nodecount={count}");
         for (int i = 0; i < count; i++)
             Console.WriteLine($"fj-nodename-{i}={documentAttributes.GetTextAttribute("fj-nodename-" + i)}");
+
+        bool imported = !document.Diagnostics.Any() && documentAttributes.GetIntAttribute("fj-fragment") == 1;
+        if (!imported)
+            Console.WriteLine("nothing imported");
+        return imported;
     }
 
     static void PrintFragment(Fragment3D fragment)
