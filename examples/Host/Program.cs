@@ -51,8 +51,10 @@ static class Program
             else
             {
                 uint commandId = plugin.Commands.Keys.First();
-                Console.WriteLine("command enabled: " + Host.UpdateCommand(plugin, commandId));
-                Host.RunCommand(plugin, commandId);
+                bool enabled = Host.UpdateCommand(plugin, commandId);
+                Console.WriteLine("command enabled: " + enabled);
+                if (enabled)
+                    Host.RunCommand(plugin, commandId);
             }
         }
         catch (Exception ex)
