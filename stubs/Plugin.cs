@@ -28,8 +28,6 @@ namespace TFlex
 
         public List<PluginFloatingWindow> FloatingWindows { get; } = new List<PluginFloatingWindow>();
 
-        public Dictionary<int, Icon> ObjectTypeIcons { get; } = new Dictionary<int, Icon>();
-
         protected void RegisterCommand(Enum id, CommandParameters parameters)
         {
             Commands[Convert.ToUInt32(id)] = parameters;
@@ -37,7 +35,6 @@ namespace TFlex
 
         protected void RegisterObjectTypeIcon(int type, Icon icon)
         {
-            ObjectTypeIcons[type] = icon;
         }
 
         protected PluginFloatingWindow CreateFloatingWindow(uint id, string name, FloatingWindowParameters parameters)
@@ -85,7 +82,6 @@ namespace TFlex
         internal void DocumentOpened(DocumentEventArgs args) => DocumentOpenEventHandler(args);
         internal void DocumentClosing(DocumentEventArgs args) => ClosingDocumentEventHandler(args);
         internal void ObjectCreated(ObjectEventArgs args) => ObjectCreatedEventHandler(args);
-        internal void SelectionChanged(DocumentEventArgs args) => SelectionChangedEventHandler(args);
     }
 
     public enum FloatingWindowParameters
