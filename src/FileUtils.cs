@@ -8,24 +8,15 @@ namespace WELBETOR.Plugins.Intergration
     static class FileUtils
     {
         /// <summary>
-        /// Reads the whole file line by line into one string before parsing; line endings are
-        /// normalised to the platform newline.
+        /// Parses the file with the encoding that its XML declaration or byte order mark names.
         /// </summary>
         public static XmlDocument OpenXml(string xmlFile)
         {
-            var sb = new StringBuilder();
-            using (var sr = new StreamReader(File.OpenRead(xmlFile)))
+            using (var stream = File.OpenRead(xmlFile))
             {
-                while (!sr.EndOfStream)
-                {
-                    sb.AppendLine(sr.ReadLine());
-                }
-
-                sr.Close();
                 var xmlDocument = new XmlDocument();
-                var xml = sb.ToString();
-                // Throws on malformed XML; the file is already read by then.
-                xmlDocument.LoadXml(xml);
+                // Throws on malformed XML.
+                xmlDocument.Load(stream);
                 return xmlDocument;
             }
         }

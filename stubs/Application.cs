@@ -27,15 +27,20 @@ namespace TFlex
         }
     }
 
-    /// <summary>The stand-in shows no window, so the wait cursor is not drawn.</summary>
+    /// <summary>The stand-in shows no window, so the wait cursor is only kept as a flag.</summary>
     public class MainWindow
     {
+        /// <summary>True from StartWaitCursor until EndWaitCursor: the main window shows busy.</summary>
+        public bool Waiting { get; private set; }
+
         public void StartWaitCursor()
         {
+            Waiting = true;
         }
 
         public void EndWaitCursor()
         {
+            Waiting = false;
         }
     }
 }

@@ -43,7 +43,7 @@ namespace TFlex.Model
 
         public ModelAttributes GetAttributes() => _attributes;
 
-        /// <summary>Makes the document's object events reach the plug-in.</summary>
+        /// <summary>Makes the document's object and selection events reach the plug-in.</summary>
         public void AttachPlugin(Plugin plugin)
         {
             if (!AttachedPlugins.Contains(plugin))
@@ -220,10 +220,11 @@ namespace TFlex.Model
         }
     }
 
-    /// <summary>The stand-in host selects nothing.</summary>
     public class Selection
     {
-        public ObjectArray GetAllObjects() => new ObjectArray(new ModelObject[0]);
+        internal List<ModelObject> Objects { get; set; } = new List<ModelObject>();
+
+        public ObjectArray GetAllObjects() => new ObjectArray(Objects);
     }
 
     /// <summary>A document's view; a 3D document's is a View3D.</summary>

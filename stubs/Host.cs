@@ -1,6 +1,6 @@
 // Stand-in for the host CAD program itself: the host's own side that loads a plug-in, opens and
-// closes documents, runs commands and offers File > Import. The host example and the tests drive
-// the plug-in through it.
+// closes documents, runs commands, offers File > Import and selects objects. The host example and
+// the tests drive the plug-in through it.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -100,6 +100,14 @@ namespace TFlex
                 return false;
             filter.Plugin.ImportDialogShown(new ImportExportDialogShownEventArgs(Application.ActiveDocument, file, filter.Id));
             return true;
+        }
+
+        /// <summary>The user selects objects in the document; its attached plug-ins are told.</summary>
+        public static void Select(Document document, params ModelObject[] objects)
+        {
+            document.Selection.Objects = objects.ToList();
+            foreach (Plugin plugin in document.AttachedPlugins)
+                plugin.SelectionChanged(new DocumentEventArgs(document));
         }
 
         public static void Close(Document document)

@@ -82,6 +82,7 @@ namespace TFlex
         internal void DocumentOpened(DocumentEventArgs args) => DocumentOpenEventHandler(args);
         internal void DocumentClosing(DocumentEventArgs args) => ClosingDocumentEventHandler(args);
         internal void ObjectCreated(ObjectEventArgs args) => ObjectCreatedEventHandler(args);
+        internal void SelectionChanged(DocumentEventArgs args) => SelectionChangedEventHandler(args);
     }
 
     public enum FloatingWindowParameters

@@ -1,6 +1,7 @@
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Reflection;
 using TFlex;
 using TFlex.Model;
 using TFlex.Model.Model3D;
@@ -25,6 +26,7 @@ namespace EvdaRen.Tests
 
             Assert.Equal("Das Dokument muss zuerst gespeichert werden!", Assert.Single(document.Diagnostics).Text);
             Assert.Empty(TestHost.Nodes(document));
+            Assert.False(Application.ActiveMainWindow.Waiting);
         }
 
         [Fact]
@@ -60,13 +62,18 @@ namespace EvdaRen.Tests
         }
 
         [Fact]
-        public void XmlWithAMissingCoordinate_FailsTheImport()
+        public void XmlWithAMissingCoordinateOrFileName_FailsTheImportWithAMessage()
         {
             Document document = TestHost.Import(xml: TestHost.Xml(TestHost.Photos + "<FOTO TYPE=\"Detail\" FILENAME=\"c.jpg\" POSITIONX=\"1\" POSITIONY=\"2\" />"));
 
             Assert.Contains("Could not parse EvdaRen exported xml file", Assert.Single(document.Diagnostics).Text);
             Assert.Equal(0, document.GetAttributes().GetIntAttribute("fj-fragment"));
             Assert.All(TestHost.Nodes(document), x => Assert.Null(x.GetAttributes().GetTextAttributeIfExist("fj-image-path")));
+
+            // A photo without a file name fails the processing step that follows the import.
+            document = TestHost.Import(xml: TestHost.Xml(TestHost.Photo("Detail", "", "1500", "2000", "0")));
+            Assert.Contains("Path is empty", Assert.Single(document.Diagnostics).Text);
+            Assert.Equal(0, document.GetAttributes().GetIntAttribute("fj-fragment"));
         }
 
         [Fact]
@@ -88,13 +95,11 @@ namespace EvdaRen.Tests
         {
             TestHost.WithSettings("{ \"identical_threshold\": 0.001, \"convert_layers_to_folders\": true, \"layer_root_name\": \"Wurzel\" }", () =>
             {
-                Document document = TestHost.Import();
+                // X.B shares its last name with A.B; its child D stays under X.B.
+                Document document = TestHost.Import(TestHost.Dwg + "node X 20 20 20\nnode X.B 21 21 21\nnode X.B.D 22 22 22\n");
 
-                var groups = document.GetObjects().OfType<Model3DObjectGroup>().ToDictionary(x => x.Name, x => x.Items.Select(y => y.Name));
-                Assert.Equal(new[] { "A" }, groups["Wurzel"]);
-                Assert.Equal(new[] { "Node_1", "Path_1", "B" }, groups["A"]);
-                Assert.Equal(new[] { "Node_2", "C" }, groups["B"]);
-                Assert.Equal(new[] { "Node_3" }, groups["C"]);
+                var groups = document.GetObjects().OfType<Model3DObjectGroup>().Select(x => x.Name + ": " + string.Join(", ", x.Items.Select(y => y.Name)));
+                Assert.Equal(new[] { "Wurzel: A, X", "A: Node_1, Path_1, B", "B: Node_2, C", "C: Node_3", "X: Node_4, B", "B: Node_5, D", "D: Node_6" }, groups);
             });
         }
 
@@ -173,6 +178,10 @@ namespace EvdaRen.Tests
 
             Assert.True(Directory.Exists(kept));
             Assert.False(Directory.Exists(temporary));
+
+            // Left undisposed with its folder already gone, the finalizer's delete fails; an exception would end the process.
+            var orphan = new FJImportParameters(temporary, "scan.dwg", "scan.xml", true, true);
+            typeof(FJImportParameters).GetMethod("Finalize", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(orphan, null);
         }
     }
 }

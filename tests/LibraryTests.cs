@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Text;
 using TFlex;
 using TFlex.Model;
 using TFlex.Model.Model3D;
@@ -33,6 +34,11 @@ namespace EvdaRen.Tests
             Assert.Equal(("Detail", "img/a.jpg"), (photo.Type, photo.Path));
             Assert.Equal((1500.5, -2000, 0.25), (photo.Coordinates.X, photo.Coordinates.Y, photo.Coordinates.Z));
             Assert.Null(FJXmlReaderFactory.CreateReader(FJTargetType.None, other));
+
+            // A file in the single-byte encoding that its declaration names is read in that encoding.
+            Encoding latin1 = Encoding.GetEncoding("ISO-8859-1");
+            File.WriteAllText(export, TestHost.Xml(TestHost.Photos).Replace("?>", " encoding=\"ISO-8859-1\"?>"), latin1);
+            Assert.Equal("Übersicht", FJXmlReaderFactory.CreateReader(FJTargetType.None, export).ReadFJImageExport(export).Images.Last().Type);
         }
 
         [Fact]

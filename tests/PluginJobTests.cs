@@ -109,6 +109,9 @@ namespace EvdaRen.Tests
             Assert.Equal("", fragment.GetAttributes().GetTextAttribute(references[2].Name));
             Assert.Equal(new[] { true, true, false }, references.Select(x => x.VisibleInScene));
 
+            // Selecting a linked node reaches the plug-in, which goes on without the panels Mono cannot create.
+            Host.Select(target, references[0]);
+
             // The fragment's links resolve against the inserted file, and its nodes change visibility.
             IFJImportedObject importedObject = FJImportedObjectFactory.FromObject(fragment);
             IImageNodeLink link = importedObject.GetImageNodeLinks().First();

@@ -249,8 +249,8 @@ namespace WELBETOR.Plugins.Intergration.EvdaRen
 		}
 
 		/// <summary>
-		/// Only DiagnosticMessageException is caught here, so the wait cursor is not ended on that
-		/// path, and other exceptions reach the host.
+		/// Only DiagnosticMessageException is caught here, and other exceptions reach the host; the
+		/// wait cursor is ended on every path.
 		/// </summary>
 		internal void ImportFromEvdaRen(Document targetDoc, string selectedFile)
 		{
@@ -274,11 +274,14 @@ namespace WELBETOR.Plugins.Intergration.EvdaRen
 						ImportFromEvdaRenToDocument(targetDoc, selectedFile);
 						break;
 				}
-				TFlex.Application.ActiveMainWindow.EndWaitCursor();
 			}
 			catch (DiagnosticMessageException ex)
 			{
 				ex.ShowMessage(targetDoc);
+			}
+			finally
+			{
+				TFlex.Application.ActiveMainWindow.EndWaitCursor();
 			}
 		}
 
@@ -347,9 +350,10 @@ namespace WELBETOR.Plugins.Intergration.EvdaRen
 						targetDoc.EndChanges();
 						return true;
 					}
-					catch (Exception)
+					catch (Exception ex)
 					{
 						targetDoc.CancelChanges();
+						ex.ShowMessage();
 					}
 				}
 				else
@@ -396,7 +400,16 @@ namespace WELBETOR.Plugins.Intergration.EvdaRen
 
 			Document fragmentTargetDocumnet = TFlex.Application.OpenDocument(fragmentTargetDoc, false);
 			
-			bool importSuccess = ImportFromDWG(fragmentTargetDocumnet, selectedFile, targetDir);
+			bool importSuccess;
+			try
+			{
+				importSuccess = ImportFromDWG(fragmentTargetDocumnet, selectedFile, targetDir);
+			}
+			catch (Exception)
+			{
+				fragmentTargetDocumnet.Close();
+				throw;
+			}
 			if (importSuccess)
 			{
 				fragmentTargetDocumnet.Save();
@@ -638,12 +651,13 @@ namespace WELBETOR.Plugins.Intergration.EvdaRen
 
 				if (FJImportedObjectFactory.TryParseFragmentAsFJImportedObject(owner, out var fj))
 				{
-					// FJImageWindow and FJPreviewWindow are used without null checks, so they are
-					// assumed to exist once the panels are created.
-					FJImageWindow.DisplaySelectedObject(fj, obj);
-					FJPlugin.FJPreviewWindow.ImageFile = fj?.GetImageNodeLink(obj)?.GetImagePath();
+					// Either panel may be missing when the host has not created it or creation
+					// failed; only the existing ones are updated.
+					FJImageWindow?.DisplaySelectedObject(fj, obj);
+					if (FJPlugin.FJPreviewWindow != null)
+						FJPlugin.FJPreviewWindow.ImageFile = fj?.GetImageNodeLink(obj)?.GetImagePath();
 				}
-				else
+				else if (FJPlugin.FJPreviewWindow != null)
 				{
 					FJPlugin.FJPreviewWindow.ImageFile = null;
 				}
@@ -652,10 +666,11 @@ namespace WELBETOR.Plugins.Intergration.EvdaRen
 			{
 				if (FJImportedObjectFactory.TryParseFragmentAsFJImportedObject(fragment, out var fj))
 				{
-					FJImageWindow.DisplaySelectedObject(fj, obj);
-					FJPlugin.FJPreviewWindow.ImageFile = fj?.GetImageNodeLink(obj)?.GetImagePath();
+					FJImageWindow?.DisplaySelectedObject(fj, obj);
+					if (FJPlugin.FJPreviewWindow != null)
+						FJPlugin.FJPreviewWindow.ImageFile = fj?.GetImageNodeLink(obj)?.GetImagePath();
 				}
-				else
+				else if (FJPlugin.FJPreviewWindow != null)
 				{
 					FJPlugin.FJPreviewWindow.ImageFile = null;
 				}
@@ -664,10 +679,11 @@ namespace WELBETOR.Plugins.Intergration.EvdaRen
 			{
 				if (FJImportedObjectFactory.TryParseObjectAsFJImported(obj, out var fj))
 				{
-					FJImageWindow.DisplaySelectedObject(fj, obj);
-					FJPlugin.FJPreviewWindow.ImageFile = fj?.GetImageNodeLink(obj)?.GetImagePath();
+					FJImageWindow?.DisplaySelectedObject(fj, obj);
+					if (FJPlugin.FJPreviewWindow != null)
+						FJPlugin.FJPreviewWindow.ImageFile = fj?.GetImageNodeLink(obj)?.GetImagePath();
 				}
-				else
+				else if (FJPlugin.FJPreviewWindow != null)
 				{
 					FJPlugin.FJPreviewWindow.ImageFile = null;
 				}

@@ -211,14 +211,14 @@ namespace WELBETOR.Plugins.Intergration.EvdaRen.Data
                     string data = Fragment.GetAttributes().GetTextAttribute(_nodeName);
                     if (!string.IsNullOrWhiteSpace(data))
                     {
-                        // The attribute holds JSON with "image" and "type" keys. Parse errors are
-                        // not caught here, unlike in FragmentNodeAttribute.FromFragment.
-                        resultingPath = JsonConvert.DeserializeObject<FragmentNodeAttribute>(data).ImagePath;
+                        // The attribute holds JSON with "image" and "type" keys; FromFragment gives
+                        // null for unreadable JSON or a missing key.
+                        resultingPath = FragmentNodeAttribute.FromFragment(Fragment, _nodeName).ImagePath;
 
                         // Only a relative path is resolved against the fragment file's folder and
                         // cached. An absolute path is returned as it is and read again on the next
                         // call.
-                        if (!System.IO.Path.IsPathRooted(resultingPath))
+                        if (resultingPath != null && !System.IO.Path.IsPathRooted(resultingPath))
                         {
                             System.IO.FileInfo file = new System.IO.FileInfo(Fragment.FullFilePath);
                             resultingPath = System.IO.Path.Combine(file.DirectoryName, resultingPath);
@@ -238,7 +238,7 @@ namespace WELBETOR.Plugins.Intergration.EvdaRen.Data
                     string data = Fragment.GetAttributes().GetTextAttribute(_nodeName);
                     if (!string.IsNullOrWhiteSpace(data))
                     {
-                        resultingType = JsonConvert.DeserializeObject<FragmentNodeAttribute>(data).Type;
+                        resultingType = FragmentNodeAttribute.FromFragment(Fragment, _nodeName).Type;
                         _cachedType = resultingType;
                     }
                 }

@@ -23,8 +23,9 @@ namespace WELBETOR.Plugins.Intergration.EvdaRen.Importer
                 return parameters;
             }
 
-            // Null tells the caller the selection is not importable, and the parameters from the
-            // failed detection are dropped.
+            // Null tells the caller the selection is not importable; the parameters from the
+            // failed detection are disposed, which deletes a folder extracted from an archive.
+            parameters?.Dispose();
             return null;
         }
 
@@ -65,6 +66,7 @@ namespace WELBETOR.Plugins.Intergration.EvdaRen.Importer
                 // guessing.
                 if (dwgCandidates.Length != 1)
                 {
+                    System.IO.Directory.Delete(elementsFolder, true);
                     throw new DiagnosticMessageException("In dem gewählten Archiv ist keine bzw. mehrere DWG Dateien! Stellen Sie sicher, dass genau eine DWG Datei im Archiv vorhanden ist, oder wählen Sie beim Import direkt die gewünschte DWG Datei aus!");
                 }
 

@@ -65,11 +65,18 @@ namespace WELBETOR.Plugins.Intergration.EvdaRen.Importer
         }
 
         /// <summary>
-        /// If the object was never disposed, the finalizer runs the same deletion.
+        /// If the object was never disposed, the finalizer runs the same deletion. An exception on
+        /// the finalizer thread would end the process, so a folder that cannot be deleted is left.
         /// </summary>
         ~FJImportParameters()
         {
-            Dispose();
+            try
+            {
+                Dispose();
+            }
+            catch (System.Exception)
+            {
+            }
         }
     }
 }

@@ -181,11 +181,10 @@ namespace WELBETOR.Plugins.Intergration.EvdaRen.Processor
 
           if (parentIndex > 0) {
 
-            string parentName = node.Item1[parentIndex - 1];
+            string parentName = string.Join(".", node.Item1, 0, parentIndex);
 
-            // Parents are looked up by name only, so two layers sharing a last segment at
-            // different places resolve to the first one built.
-            parentLayer = builtInfos.Find(x => x.Name == parentName);
+            // Parents are looked up by their whole layer path, so "A.B" and "X.B" stay apart.
+            parentLayer = builtInfos.Find(x => x.OriginalLayer.Name.TrimStart('.') == parentName);
           }
 
           builtInfos.Add(new FJProcessingLayerInfo(currentName, node.Item2, parentLayer));

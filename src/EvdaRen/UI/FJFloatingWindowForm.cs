@@ -547,7 +547,7 @@ namespace WELBETOR.Plugins.Intergration.EvdaRen.UI
 				// The visibility change is wrapped in one change block, so ApplyChanges and
 				// EndChanges always follow BeginChanges on the same document.
 				document?.BeginChanges("Knoten Sichtbarkeit ändern");
-				UpdateNonLinkedNodesVisibility(_checkboxOnlyLinkedNodes.CheckState != CheckState.Unchecked);
+				UpdateNonLinkedNodesVisibility(_checkboxOnlyLinkedNodes.CheckState == CheckState.Unchecked);
 				document?.ApplyChanges();
 				document?.EndChanges();
 			}

@@ -46,14 +46,20 @@ namespace WELBETOR.Plugins.Intergration.EvdaRen.UI
 
             System.Windows.Media.Imaging.BitmapImage imageSource = new System.Windows.Media.Imaging.BitmapImage();
 
-            imageSource.BeginInit();
-            imageSource.UriSource = new Uri(@"G:\IMG\t.jpg", UriKind.Absolute);
-            // OnLoad reads the whole file during EndInit, so the file is not held open after
-            // loading.
-            imageSource.CacheOption = System.Windows.Media.Imaging.BitmapCacheOption.OnLoad;
-            imageSource.EndInit();
-                         
-            image.Source = imageSource;
+            // The reference image is shown only where its file exists; elsewhere the tab stays
+            // empty instead of EndInit throwing.
+            string referenceImage = @"G:\IMG\t.jpg";
+            if (System.IO.File.Exists(referenceImage))
+            {
+                imageSource.BeginInit();
+                imageSource.UriSource = new Uri(referenceImage, UriKind.Absolute);
+                // OnLoad reads the whole file during EndInit, so the file is not held open after
+                // loading.
+                imageSource.CacheOption = System.Windows.Media.Imaging.BitmapCacheOption.OnLoad;
+                imageSource.EndInit();
+
+                image.Source = imageSource;
+            }
             image.Stretch = System.Windows.Media.Stretch.Uniform;
 
             _tabControl.Tabs.Add(tab1);

@@ -144,8 +144,8 @@ namespace WELBETOR.Plugins.Intergration.EvdaRen.UI
 
                 imageSource.CacheOption = System.Windows.Media.Imaging.BitmapCacheOption.OnLoad;
                 imageSource.BeginInit();
-                // Needs an absolute path; a relative one throws UriFormatException.
-                imageSource.UriSource = new Uri(_imageFile, UriKind.Absolute);
+                // A relative path is made absolute first, as the Uri needs.
+                imageSource.UriSource = new Uri(System.IO.Path.GetFullPath(_imageFile), UriKind.Absolute);
                 imageSource.EndInit();
 
                 _imageControl.Source = imageSource;

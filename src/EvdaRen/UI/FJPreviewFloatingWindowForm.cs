@@ -39,15 +39,15 @@ namespace WELBETOR.Plugins.Intergration.EvdaRen.UI
         {
             if (property == nameof(ImageFile))
             {
-                // There is no existence check here. A path that is not absolute or cannot be read
-                // throws, and an empty value clears the image.
+                // There is no existence check here. A relative path is made absolute, a path that
+                // cannot be read throws, and an empty value clears the image.
                 if (!String.IsNullOrWhiteSpace(ImageFile))
                 {
                     System.Windows.Media.Imaging.BitmapImage imageSource = new System.Windows.Media.Imaging.BitmapImage();
 
                     imageSource.CacheOption = System.Windows.Media.Imaging.BitmapCacheOption.OnLoad;
                     imageSource.BeginInit();
-                    imageSource.UriSource = new Uri(ImageFile, UriKind.Absolute);
+                    imageSource.UriSource = new Uri(System.IO.Path.GetFullPath(ImageFile), UriKind.Absolute);
                     imageSource.EndInit();
 
                     _imageControl.Source = imageSource;

@@ -6,7 +6,7 @@ using System.Windows.Media.Imaging;
 namespace WELBETOR.Plugins.Intergration.EvdaRen.UI.WPF
 {
     /// <summary>
-    /// A single image tile. One BitmapImage instance is kept for the whole life of the item.
+    /// A single image tile. Each new path gets a BitmapImage of its own.
     /// </summary>
     internal class ImageItemDataModel : PropertyChangedBase
     {
@@ -61,17 +61,19 @@ namespace WELBETOR.Plugins.Intergration.EvdaRen.UI.WPF
             get => _imagePath;
             set
             {
-                // A BitmapImage accepts BeginInit only once. Setting a second, different path
-                // throws, and the error is shown as a message instead of being raised.
+                // A BitmapImage accepts BeginInit only once, so a new one is made for each path. A
+                // path that cannot be loaded is shown as a message instead of being raised.
                 SetProperty<string>(ref _imagePath, value, () =>
                 {
                     try
                     {
-                        var imgUri = new Uri(_imagePath, UriKind.Absolute);
+                        var imgUri = new Uri(System.IO.Path.GetFullPath(_imagePath), UriKind.Absolute);
+                        _bmp = new BitmapImage();
                         _bmp.BeginInit();
                         _bmp.CacheOption = BitmapCacheOption.OnLoad;
                         _bmp.UriSource = imgUri;
                         _bmp.EndInit();
+                        FirePropertyChanged(nameof(ImageSource));
                     }
                     catch (Exception e)
                     {
