@@ -2,6 +2,7 @@
 //   Host.exe DOCUMENT FILE                     File > Import of FILE (.dwg or .zip) into DOCUMENT
 //   Host.exe DOCUMENT                          the plug-in's import command, with its own file dialog
 //   Host.exe DOCUMENT --fragment SAVED.grb     inserts a document saved by an import as a fragment
+//                                              and selects its nodes
 // DOCUMENT is opened, or created empty and saved when it does not exist. Exit code: 0 done,
 // 1 nothing was imported (see the diagnostics), 2 wrong arguments, 3 the plug-in threw.
 using System;
@@ -37,7 +38,9 @@ static class Program
         {
             if (args.Length == 3)
             {
-                PrintFragment(document.InsertFragment(Path.GetFullPath(args[2])));
+                Fragment3D fragment = document.InsertFragment(Path.GetFullPath(args[2]));
+                PrintFragment(fragment);
+                Host.Select(document, fragment.Reference.OfType<ReferenceNode3D>().ToArray());
                 return 0;
             }
             if (args.Length == 2)
@@ -56,6 +59,8 @@ static class Program
                 if (enabled)
                     Host.RunCommand(plugin, commandId);
             }
+            if (Application.ActiveMainWindow.Waiting)
+                Console.WriteLine("host: the plug-in left the main window busy");
         }
         catch (Exception ex)
         {
