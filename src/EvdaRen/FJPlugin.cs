@@ -34,7 +34,7 @@ namespace WELBETOR.Plugins.Intergration.EvdaRen
 		private const string _filterExpressionZIP = "Evdaren Zip|*.zip";
 		private const string _filterDescription = "Evdaren Exportierte Datei.";
 
-		private const string _errorСheckingFile = "Bei der Prüfung der gewählten Datei ist ein Fehler aufgetreten!";
+		private const string _errorCheckingFile = "Bei der Prüfung der gewählten Datei ist ein Fehler aufgetreten!";
 		private const string _errorWorkingFolderCreation = "Arbeitsordner für den Import konnte nicht vorbereitet werden!";
 		private const string _errorDocumentForImportCreation = "Arbeitsdokument für den Import konnte nicht vorbereitet werden!";
 
@@ -376,7 +376,7 @@ namespace WELBETOR.Plugins.Intergration.EvdaRen
 
 			if (string.IsNullOrWhiteSpace(dwgFile))
 			{
-				throw new DiagnosticMessageException(_errorСheckingFile);
+				throw new DiagnosticMessageException(_errorCheckingFile);
 			}
 
 			string targetDir = PrepareDirectory(targetDoc, dwgFile, true, out var dirIndex);
@@ -433,7 +433,7 @@ namespace WELBETOR.Plugins.Intergration.EvdaRen
 
 			if (string.IsNullOrWhiteSpace(dwgFile))
 			{
-				throw new DiagnosticMessageException(_errorСheckingFile);
+				throw new DiagnosticMessageException(_errorCheckingFile);
 			}
 
 			string targetDir = PrepareDirectory(targetDoc, dwgFile, false, out var dirIndex);
@@ -469,8 +469,7 @@ namespace WELBETOR.Plugins.Intergration.EvdaRen
 			DirectoryInfo targetDir = fi.Directory;
 			if (storeInCommonImportFolder)
 			{
-				// This lookup uses a literal name that matches _fjAssemblyImportFolder.
-				targetDir = fi.Directory.GetDirectories("EvdaRen Imports")?.FirstOrDefault();
+				targetDir = fi.Directory.GetDirectories(_fjAssemblyImportFolder)?.FirstOrDefault();
 
 				if (targetDir == null)
 				{
@@ -564,7 +563,7 @@ namespace WELBETOR.Plugins.Intergration.EvdaRen
 		private ChangesResult OnFJFragmentInserted(Fragment3D fragment, Document fragmentDocument)
 		{
 			fragment.Document.BeginChanges("apply fragment attribute");
-			fragment.GetAttributes().SetIntAttribute("fj-fragment", 1);
+			fragment.GetAttributes().SetIntAttribute(FJImportedObject.FRAGMENT_ATTRIBUTE_KEY, 1);
 			fragment.AttributesFromSource = true;
 
 			var fragDocAttr = fragmentDocument.GetAttributes();

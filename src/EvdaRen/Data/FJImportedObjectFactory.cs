@@ -45,11 +45,11 @@ namespace WELBETOR.Plugins.Intergration.EvdaRen.Data
         {
             if (@object is Fragment3D fragment)
             {
-                return fragment.GetAttributes().GetIntAttribute("fj-fragment") == 1;
+                return fragment.GetAttributes().GetIntAttribute(FJImportedObject.FRAGMENT_ATTRIBUTE_KEY) == 1;
             }
             if (@object is Document document)
             {
-                return document.GetAttributes().GetIntAttribute("fj-fragment") == 1;
+                return document.GetAttributes().GetIntAttribute(FJImportedObject.FRAGMENT_ATTRIBUTE_KEY) == 1;
             }
             
             if (@object is Node3D node && node.GetAttributes().GetTextAttributeIfExist("fj-image-path") != null)

@@ -63,7 +63,7 @@ namespace WELBETOR.Plugins.Intergration.EvdaRen.Processor
       ModelAttributes attr = import.Document.GetAttributes();
 
       // Markierung, dass Dokument aus dem Import stammt
-      attr.SetIntAttribute("fj-fragment", 1);
+      attr.SetIntAttribute(FJImportedObject.FRAGMENT_ATTRIBUTE_KEY, 1);
 
       // Speichern der Knoten-Anzahl
       attr.SetIntAttribute("fj-nodecount", nodeBuffer.Length);
