@@ -56,12 +56,11 @@ namespace WELBETOR.Plugins.Intergration.EvdaRen.UI
 		{
 			get
 			{
-				ControlsWindowForm form = _form;
-				if (form == null)
+				if (_form == null)
 				{
 					return "";
 				}
-				return form.Caption;
+				return _form.Caption;
 			}
 			set
 			{
@@ -82,7 +81,7 @@ namespace WELBETOR.Plugins.Intergration.EvdaRen.UI
 			{
 				// Equality is by ObjectId, so assigning a different wrapper for the same imported
 				// object raises no change and does not rebuild the mark manager.
-				SetProperty(ref _selectedObject, value, ((IFJImportedObject, IFJImportedObject) p) => p.Item1?.ObjectId == p.Item2?.ObjectId, "SelectedObject");
+				SetProperty(ref _selectedObject, value, p => p.oldValue?.ObjectId == p.newValue?.ObjectId, "SelectedObject");
 			}
 		}
 
@@ -103,13 +102,13 @@ namespace WELBETOR.Plugins.Intergration.EvdaRen.UI
 					return;
 				}
 				// Item Data holds the node id as a uint. Items with any other Data are skipped.
-				IEnumerable<uint> enumerable = _imageArrayModel.SelectedItems.Select((ImageItemDataModel x) => x.Data)
-											   .Where((object x) => x is uint)
-											   .Cast<uint>();
+				IEnumerable<uint> selectedNodeIds = _imageArrayModel.SelectedItems.Select(x => x.Data)
+													.Where(x => x is uint)
+													.Cast<uint>();
 				// The manager is cleared and rebuilt so its selection matches the list exactly.
 				// UpdateStyles runs once, after all Select calls.
 				_manager.DeselectAll();
-				foreach (uint item in enumerable)
+				foreach (uint item in selectedNodeIds)
 				{
 					_manager.Select(item, false);
 				}
@@ -149,14 +148,14 @@ namespace WELBETOR.Plugins.Intergration.EvdaRen.UI
 			ExpanderControl expanderControl = new ExpanderControl("expander_list");
 			expanderControl.Label = "";
 			expanderControl.HeaderText = "Alle Bilder";
-			ImageArrayPreview c = new ImageArrayPreview
+			ImageArrayPreview preview = new ImageArrayPreview
 			{
 				MaxHeight = 300.0,
 				DataContext = _imageArrayModel,
 				HorizontalAlignment = System.Windows.HorizontalAlignment.Left
 			};
-			c.HightlightedItemChanged += PreviewControl_HightlightedItemChanged;
-			NativeControl control = new NativeControl("list_array_native", new WPFWindow(c));
+			preview.HightlightedItemChanged += PreviewControl_HightlightedItemChanged;
+			NativeControl control = new NativeControl("list_array_native", new WPFWindow(preview));
 			_toolbarGrid = CreateToolBarGrid();
 			expanderControl.MaxHeight = 400.0;
 			expanderControl.Children.Add(_toolbarGrid);
@@ -210,30 +209,30 @@ namespace WELBETOR.Plugins.Intergration.EvdaRen.UI
 			gridControl.WidthRatios[0] = GridControl.AutoRatioValue;
 			gridControl.WidthRatios[1] = 1.0;
 			gridControl.WidthRatios[2] = GridControl.AutoRatioValue;
-			ButtonControl buttonControl = new ButtonControl("btnOnlySelected", "");
-			buttonControl.Icon = new Icon(ResourceLoader.LoadIcon("WELBETOR.Plugins.Intergration.EvdaRen", "Icons", "preview_eye.ico"));
-			buttonControl.HintText = "nur Gewählte anzeigen";
-			buttonControl.ExtendedHintText = "Zeight NUR die gewählten Knoten an! Blendet alle anderen aus!";
-			ButtonControl buttonControl2 = new ButtonControl("btnAddSelected", "");
-			buttonControl2.Icon = new Icon(ResourceLoader.LoadIcon("WELBETOR.Plugins.Intergration.EvdaRen", "Icons", "preview_eye_add.ico"));
-			buttonControl2.HintText = "Gewählte anzeigen";
-			buttonControl2.ExtendedHintText = "Macht die gewählten Knoten sichtbar! Blendet die bereits sichtbaren Knoten nicht aus!";
-			ButtonControl buttonControl3 = new ButtonControl("btnRemoveSelected", "");
-			buttonControl3.Icon = new Icon(ResourceLoader.LoadIcon("WELBETOR.Plugins.Intergration.EvdaRen", "Icons", "preview_eye_remove.ico"));
-			buttonControl3.HintText = "Gewählte verbergen";
-			buttonControl3.ExtendedHintText = "Macht die gewählten Knoten unsichtbar!";
-			ButtonControl buttonControl4 = new ButtonControl("btnDisplayAll", "");
-			buttonControl4.Icon = new Icon(ResourceLoader.LoadIcon("WELBETOR.Plugins.Intergration.EvdaRen", "Icons", "preview_eye_gh.ico"));
-			buttonControl4.HintText = "Alle anzeigen";
-			ButtonControl buttonControl5 = new ButtonControl("btnDisplayGrid", "");
-			buttonControl5.Icon = new Icon(ResourceLoader.LoadIcon("WELBETOR.Plugins.Intergration.EvdaRen", "Icons", "preview_eye_win.ico"));
-			buttonControl5.HintText = "Vergrösserte Vorschau";
-			ButtonControl buttonControl6 = new ButtonControl("btnZoomToCurrentSelected", "");
-			buttonControl6.Icon = new Icon(ResourceLoader.LoadIcon("WELBETOR.Plugins.Intergration.EvdaRen", "Icons", "preview.ico"));
-			buttonControl6.HintText = "zu den gewählten Knoten zoomen";
-			ButtonControl buttonControl7 = new ButtonControl("btnZoomToSelectedObject", "");
-			buttonControl7.Icon = new Icon(ResourceLoader.LoadIcon("WELBETOR.Plugins.Intergration.EvdaRen", "Icons", "preview_body.ico"));
-			buttonControl7.HintText = "zu gesamten Import zoomen";
+			ButtonControl btnOnlySelected = new ButtonControl("btnOnlySelected", "");
+			btnOnlySelected.Icon = new Icon(ResourceLoader.LoadIcon("WELBETOR.Plugins.Intergration.EvdaRen", "Icons", "preview_eye.ico"));
+			btnOnlySelected.HintText = "nur Gewählte anzeigen";
+			btnOnlySelected.ExtendedHintText = "Zeight NUR die gewählten Knoten an! Blendet alle anderen aus!";
+			ButtonControl btnAddSelected = new ButtonControl("btnAddSelected", "");
+			btnAddSelected.Icon = new Icon(ResourceLoader.LoadIcon("WELBETOR.Plugins.Intergration.EvdaRen", "Icons", "preview_eye_add.ico"));
+			btnAddSelected.HintText = "Gewählte anzeigen";
+			btnAddSelected.ExtendedHintText = "Macht die gewählten Knoten sichtbar! Blendet die bereits sichtbaren Knoten nicht aus!";
+			ButtonControl btnRemoveSelected = new ButtonControl("btnRemoveSelected", "");
+			btnRemoveSelected.Icon = new Icon(ResourceLoader.LoadIcon("WELBETOR.Plugins.Intergration.EvdaRen", "Icons", "preview_eye_remove.ico"));
+			btnRemoveSelected.HintText = "Gewählte verbergen";
+			btnRemoveSelected.ExtendedHintText = "Macht die gewählten Knoten unsichtbar!";
+			ButtonControl btnDisplayAll = new ButtonControl("btnDisplayAll", "");
+			btnDisplayAll.Icon = new Icon(ResourceLoader.LoadIcon("WELBETOR.Plugins.Intergration.EvdaRen", "Icons", "preview_eye_gh.ico"));
+			btnDisplayAll.HintText = "Alle anzeigen";
+			ButtonControl btnDisplayPreview = new ButtonControl("btnDisplayGrid", "");
+			btnDisplayPreview.Icon = new Icon(ResourceLoader.LoadIcon("WELBETOR.Plugins.Intergration.EvdaRen", "Icons", "preview_eye_win.ico"));
+			btnDisplayPreview.HintText = "Vergrösserte Vorschau";
+			ButtonControl btnZoomToCurrentSelected = new ButtonControl("btnZoomToCurrentSelected", "");
+			btnZoomToCurrentSelected.Icon = new Icon(ResourceLoader.LoadIcon("WELBETOR.Plugins.Intergration.EvdaRen", "Icons", "preview.ico"));
+			btnZoomToCurrentSelected.HintText = "zu den gewählten Knoten zoomen";
+			ButtonControl btnZoomToSelectedObject = new ButtonControl("btnZoomToSelectedObject", "");
+			btnZoomToSelectedObject.Icon = new Icon(ResourceLoader.LoadIcon("WELBETOR.Plugins.Intergration.EvdaRen", "Icons", "preview_body.ico"));
+			btnZoomToSelectedObject.HintText = "zu gesamten Import zoomen";
 			_selectedObjectControl = new ObjectSelectControl("txtSelectedObjectsName");
 			_selectedObjectControl.Label = "Gewähltes Object";
 			_selectedObjectControl.LabelPosition = LabelPosition.Above;
@@ -249,27 +248,27 @@ namespace WELBETOR.Plugins.Intergration.EvdaRen.UI
 			_checkboxOnlyLinkedNodes.HintText = "wenn aktiviert, werden nur die Knoten angezeigt, die auch ein Bild verlinkt haben";
 			_checkboxOnlyLinkedNodes.CheckState = CheckState.Unchecked;
 			_checkboxOnlyLinkedNodes.CheckedChanged += CheckBoxOnlyLinkedNodes_CheckedChanged;
-			GridControl gridControl2 = new GridControl("right_buttons", 1, 2);
-			gridControl2.SetControl(0, 0, buttonControl5);
-			gridControl2.SetControl(0, 1, buttonControl4);
-			GridControl gridControl3 = new GridControl("left_buttons", 1, 4);
-			gridControl3.SetControl(0, 0, buttonControl);
-			gridControl3.SetControl(0, 1, buttonControl2);
-			gridControl3.SetControl(0, 2, buttonControl3);
-			gridControl3.SetControl(0, 3, buttonControl6);
+			GridControl rightButtons = new GridControl("right_buttons", 1, 2);
+			rightButtons.SetControl(0, 0, btnDisplayPreview);
+			rightButtons.SetControl(0, 1, btnDisplayAll);
+			GridControl leftButtons = new GridControl("left_buttons", 1, 4);
+			leftButtons.SetControl(0, 0, btnOnlySelected);
+			leftButtons.SetControl(0, 1, btnAddSelected);
+			leftButtons.SetControl(0, 2, btnRemoveSelected);
+			leftButtons.SetControl(0, 3, btnZoomToCurrentSelected);
 			gridControl.SetControl(0, 0, _selectedObjectControl);
 			gridControl.SetColumnSpan(0, 0, 3);
-			gridControl.SetControl(1, 0, gridControl3);
-			gridControl.SetControl(1, 2, gridControl2);
+			gridControl.SetControl(1, 0, leftButtons);
+			gridControl.SetControl(1, 2, rightButtons);
 			gridControl.SetControl(2, 0, _checkboxOnlyLinkedNodes);
 			gridControl.SetColumnSpan(2, 0, 3);
-			buttonControl.Clicked += BtnDisplayOnlySelected_Clicked;
-			buttonControl4.Clicked += BtnDisplayAll_Clicked;
-			buttonControl6.Clicked += BtnZoomToCurrentSelected_Clicked;
-			buttonControl2.Clicked += BtnDisplayAddSelected_Clicked;
-			buttonControl3.Clicked += BtnDisplayRemoveSelected_Clicked;
-			buttonControl5.Clicked += BtnDisplayPreviewwin_Clicked;
-			buttonControl7.Clicked += BtnZoomToSelectedObject_Clicked;
+			btnOnlySelected.Clicked += BtnDisplayOnlySelected_Clicked;
+			btnDisplayAll.Clicked += BtnDisplayAll_Clicked;
+			btnZoomToCurrentSelected.Clicked += BtnZoomToCurrentSelected_Clicked;
+			btnAddSelected.Clicked += BtnDisplayAddSelected_Clicked;
+			btnRemoveSelected.Clicked += BtnDisplayRemoveSelected_Clicked;
+			btnDisplayPreview.Clicked += BtnDisplayPreviewwin_Clicked;
+			btnZoomToSelectedObject.Clicked += BtnZoomToSelectedObject_Clicked;
 			return gridControl;
 		}
 
@@ -282,8 +281,8 @@ namespace WELBETOR.Plugins.Intergration.EvdaRen.UI
 
 		private void BtnDisplayRemoveSelected_Clicked(object sender, BaseEventArgs e)
 		{
-			IEnumerable<uint> nodeIds = _imageArrayModel.SelectedItems.Select((ImageItemDataModel x) => x.Data)
-										.Where((object x) => x is uint)
+			IEnumerable<uint> nodeIds = _imageArrayModel.SelectedItems.Select(x => x.Data)
+										.Where(x => x is uint)
 										.Cast<uint>();
 			SelectedObject?.ChangeNodeVibility(nodeIds, false, false);
 			updateVisibility();
@@ -296,15 +295,15 @@ namespace WELBETOR.Plugins.Intergration.EvdaRen.UI
 		{
 			if (TFlex.Application.ActiveDocument.ActiveView is View3D view3D)
 			{
-				IEnumerable<uint> nodes = _imageArrayModel.SelectedItems.Select((ImageItemDataModel x) => x.Data)
-										  .Where((object x) => x is uint)
+				IEnumerable<uint> nodes = _imageArrayModel.SelectedItems.Select(x => x.Data)
+										  .Where(x => x is uint)
 										  .Cast<uint>();
 				// Only Node3D points are collected. The camera moves only when at least one point
 				// exists, and it stays put when no 3D view is active.
-				FloatVector[] array = SelectedObject?.GetObjects(nodes)?.Where((ModelObject x) => x is Node3D)?.Cast<Node3D>()?.Select((Node3D n) => new FloatVector(n.Geometry.Point))?.ToArray();
-				if (array != null && array.Any())
+				FloatVector[] points = SelectedObject?.GetObjects(nodes)?.Where(x => x is Node3D)?.Cast<Node3D>()?.Select(n => new FloatVector(n.Geometry.Point))?.ToArray();
+				if (points != null && points.Any())
 				{
-					view3D.MoveCameraToContainPoints(array, 0.5, animate: true);
+					view3D.MoveCameraToContainPoints(points, 0.5, animate: true);
 				}
 			}
 		}
@@ -314,11 +313,11 @@ namespace WELBETOR.Plugins.Intergration.EvdaRen.UI
 			// Zooms to the nodes of every image link of the import, selected or not.
 			if (TFlex.Application.ActiveDocument.ActiveView is View3D view3D && SelectedObject != null)
 			{
-				IEnumerable<uint> nodes = SelectedObject.GetImageNodeLinks().Select((IImageNodeLink x) => x.NodeId);
-				FloatVector[] array = SelectedObject.GetObjects(nodes).Where((ModelObject x) => x is Node3D).Cast<Node3D>().Select((Node3D n) => new FloatVector(n.Geometry.Point)).ToArray();
-				if (array.Any())
+				IEnumerable<uint> nodes = SelectedObject.GetImageNodeLinks().Select(x => x.NodeId);
+				FloatVector[] points = SelectedObject.GetObjects(nodes).Where(x => x is Node3D).Cast<Node3D>().Select(n => new FloatVector(n.Geometry.Point)).ToArray();
+				if (points.Any())
 				{
-					view3D.MoveCameraToContainPoints(array, 0.5, animate: true);
+					view3D.MoveCameraToContainPoints(points, 0.5, animate: true);
 				}
 			}
 		}
@@ -351,22 +350,22 @@ namespace WELBETOR.Plugins.Intergration.EvdaRen.UI
 
 		private void BtnDisplayAddSelected_Clicked(object sender, BaseEventArgs e)
 		{
-			IEnumerable<uint> nodeIds = _imageArrayModel.SelectedItems.Select((ImageItemDataModel x) => x.Data)
-										.Where((object x) => x is uint)
+			IEnumerable<uint> nodeIds = _imageArrayModel.SelectedItems.Select(x => x.Data)
+										.Where(x => x is uint)
 										.Cast<uint>();
 			// Nodes that are already visible are merged into the requested set, so showing the
 			// selection keeps them visible. Union already removes duplicates.
-			IEnumerable<uint> nodeIds2 = SelectedObject?.GetVisibleNodeLinks()?.Select((IImageNodeLink x) => x.NodeId);
-			IEnumerable<uint> nodeIds3 = nodeIds.Union(nodeIds2).Distinct();
-			SelectedObject?.ChangeNodeVibility(nodeIds3, true, true);
+			IEnumerable<uint> visibleNodeIds = SelectedObject?.GetVisibleNodeLinks()?.Select(x => x.NodeId);
+			IEnumerable<uint> shownNodeIds = nodeIds.Union(visibleNodeIds).Distinct();
+			SelectedObject?.ChangeNodeVibility(shownNodeIds, true, true);
 			updateVisibility();
 			DeselectAllImages();
 		}
 
 		private void BtnDisplayOnlySelected_Clicked(object sender, BaseEventArgs e)
 		{
-			IEnumerable<uint> nodeIds = _imageArrayModel.SelectedItems.Select((ImageItemDataModel x) => x.Data)
-										.Where((object x) => x is uint)
+			IEnumerable<uint> nodeIds = _imageArrayModel.SelectedItems.Select(x => x.Data)
+										.Where(x => x is uint)
 										.Cast<uint>();
 			SelectedObject?.ChangeNodeVibility(nodeIds, true, true);
 			updateVisibility();
@@ -377,13 +376,13 @@ namespace WELBETOR.Plugins.Intergration.EvdaRen.UI
 		{
 			// IsVisibleInScene is recomputed from the document after each visibility change. Items
 			// whose Data is not a uint keep their previous flag.
-			IEnumerable<uint> source = from x in SelectedObject.GetVisibleNodeLinks()
-									   select x.NodeId;
+			IEnumerable<uint> visibleNodeIds = from x in SelectedObject.GetVisibleNodeLinks()
+											   select x.NodeId;
 			foreach (ImageItemDataModel item in _imageArrayModel.Items)
 			{
-				if (item.Data is uint item2)
+				if (item.Data is uint nodeId)
 				{
-					item.IsVisibleInScene = source.Contains(item2);
+					item.IsVisibleInScene = visibleNodeIds.Contains(nodeId);
 				}
 			}
 		}
@@ -408,16 +407,16 @@ namespace WELBETOR.Plugins.Intergration.EvdaRen.UI
 		public void DisplaySelectedObject(IFJImportedObject @object, ModelObject selection)
 		{
 			IFJImportedObject selectedObject = SelectedObject;
-			bool flag = false;
+			bool pickedAmongSelected = false;
 			// The current object is kept when the same import is picked again and the picked node
 			// is already among the selected images. That way a click inside the current selection
 			// does not reset it.
 			if (selectedObject != null && selectedObject.IsObjectValid() && selectedObject.ObjectId == @object.ObjectId)
 			{
-				flag = (from x in _imageArrayModel.SelectedItems.Select((ImageItemDataModel x) => x.Data)
-						select (uint)x).Contains((uint)selection.ObjectId);
+				pickedAmongSelected = (from x in _imageArrayModel.SelectedItems.Select(x => x.Data)
+									   select (uint)x).Contains((uint)selection.ObjectId);
 			}
-			if (!flag)
+			if (!pickedAmongSelected)
 			{
 				SelectedObject = @object;
 			}
@@ -427,15 +426,15 @@ namespace WELBETOR.Plugins.Intergration.EvdaRen.UI
 
 		private void DisplayTopImage(IImageNodeLink imageLink)
 		{
-			string text = imageLink?.GetImagePath();
+			string imagePath = imageLink?.GetImagePath();
 			// "no-image" is shown when the path is empty or the file no longer exists on disk.
-			if (string.IsNullOrWhiteSpace(text) || !File.Exists(text))
+			if (string.IsNullOrWhiteSpace(imagePath) || !File.Exists(imagePath))
 			{
 				_imgControl.ImageFile = "no-image";
 			}
 			else
 			{
-				_imgControl.ImageFile = text;
+				_imgControl.ImageFile = imagePath;
 			}
 		}
 
@@ -478,7 +477,7 @@ namespace WELBETOR.Plugins.Intergration.EvdaRen.UI
 					 SubTitle = x.GetNodeType(),
 					 Title = SelectedObject?.Document?.GetObjectById((ObjectId)x.NodeId)?.Name,
 					 Data = x.NodeId
-				 }).ToList().ForEach(delegate (ImageItemDataModel x)
+				 }).ToList().ForEach(x =>
 				 {
 					 _imageArrayModel.Items.Add(x);
 				 });
@@ -500,10 +499,10 @@ namespace WELBETOR.Plugins.Intergration.EvdaRen.UI
 			_listenToCheckedChanged = false;
 			// The checkbox is unchecked only when every image link is visible. For example, with
 			// 10 links and 7 visible it is set to Checked.
-			bool flag = SelectedObject.GetVisibleNodeLinks().Count() == SelectedObject.GetImageNodeLinks().Count();
+			bool allLinksVisible = SelectedObject.GetVisibleNodeLinks().Count() == SelectedObject.GetImageNodeLinks().Count();
 			if (_checkboxOnlyLinkedNodes != null)
 			{
-				if (flag)
+				if (allLinksVisible)
 				{
 					_checkboxOnlyLinkedNodes.CheckState = CheckState.Unchecked;
 				}
