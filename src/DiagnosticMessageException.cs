@@ -27,8 +27,7 @@ namespace WELBETOR.Plugins.Intergration
         public static void ShowMessage(Exception ex)
         {
             // Uses the full ToString, so the type and stack trace reach the diagnostics too.
-            var m = new DiagnosticMessageException(ex.ToString());
-            m.ShowMessage();
+            new DiagnosticMessageException(ex.ToString()).ShowMessage();
         }
     }
 

@@ -20,8 +20,7 @@ namespace WELBETOR.Plugins.Intergration
                 if (!name.ToLower().EndsWith(".ico")) name += ".ico";
                 using (var icoStr = LoadAsStream(assemblyRootNamespace, folder, name))
                 {
-                    var ico = new Icon(icoStr);
-                    return ico;
+                    return new Icon(icoStr);
                 }
             }
             catch(Exception)
@@ -35,8 +34,7 @@ namespace WELBETOR.Plugins.Intergration
             // Manifest names join namespace, folder and file with dots, e.g.
             // "Root.Icons.open.ico"; a missing one yields null.
             name = $"{assemblyRootNamespace}.{folder}.{name}";
-            var z = typeof(ResourceLoader).Assembly.GetManifestResourceStream(name);
-            return z;
+            return typeof(ResourceLoader).Assembly.GetManifestResourceStream(name);
         }
     }
 }

@@ -130,7 +130,7 @@ namespace WELBETOR.Plugins.Intergration.EvdaRen.Data
         public bool IsObjectValid()
         {
            // Validity only checks that a document is set.
-           return Document != null; ;
+           return Document != null;
         }
 
         public void ChangeVisibilityForUnlinkedNodes(bool display)

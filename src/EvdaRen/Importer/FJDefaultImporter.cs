@@ -66,8 +66,7 @@ namespace WELBETOR.Plugins.Intergration.EvdaRen.Importer
             {
                 if (Application.ActiveDocument != null)
                 {
-                    var ex2 = new DiagnosticMessageException(ex.ToString());
-                    ex2.ShowMessage(Application.ActiveDocument);
+                    new DiagnosticMessageException(ex.ToString()).ShowMessage(Application.ActiveDocument);
                 }
                 return false;
             }

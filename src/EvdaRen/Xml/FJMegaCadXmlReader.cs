@@ -9,7 +9,7 @@ namespace WELBETOR.Plugins.Intergration.EvdaRen.Xml
     {
         public FJExportedData ReadFJImageExport(string xmlFile)
         {
-            FJExportedData fJExportedData = null;
+            FJExportedData exportedData = null;
             
             // Returns null when there is no root element or no FOTOS node.
             XmlNode parentNode = FileUtils.OpenXml(xmlFile).DocumentElement;
@@ -17,17 +17,17 @@ namespace WELBETOR.Plugins.Intergration.EvdaRen.Xml
             {
                 // Missing entries are read as empty strings rather than null.
                 string version = this.ReadXmlEntry(parentNode, "VERSION");
-                string iNSUNITS = this.ReadXmlEntry(parentNode, "INSUNITS");
+                string insunits = this.ReadXmlEntry(parentNode, "INSUNITS");
                 string name = this.ReadXmlEntry(parentNode, "NAME");
 
                 XmlNode imagenodeRoot = parentNode.SelectSingleNode("FOTOS");
                 if (imagenodeRoot != null)
                 {
                     IEnumerable<FJExportedImageDataEntry> images = this.ReadImageEntries(imagenodeRoot);
-                    fJExportedData = new FJExportedData(name, iNSUNITS, version, images);
+                    exportedData = new FJExportedData(name, insunits, version, images);
                 }
             }
-            return fJExportedData;
+            return exportedData;
         }
 
         internal string ReadXmlEntry(XmlNode node, string nodeName)
