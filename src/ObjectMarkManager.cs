@@ -88,15 +88,15 @@ namespace WELBETOR.Plugins.Intergration
             var destSelected = _selected.Select(x => doc.GetObjectById((ObjectId)x)).Where(x => x != null && x is Object3D).Cast<Object3D>();
 
 
-            var objs1 = destHighlighted.Select(x => new KeyValuePair<Object3D, MarkManager.Style>(x, HighlightedStyle));
-            var objs2 = destSelected.Select(x => new KeyValuePair<Object3D, MarkManager.Style>(x, SelectedStyle));
+            var highlightedMarks = destHighlighted.Select(x => new KeyValuePair<Object3D, MarkManager.Style>(x, HighlightedStyle));
+            var selectedMarks = destSelected.Select(x => new KeyValuePair<Object3D, MarkManager.Style>(x, SelectedStyle));
 
-            var objs = objs1.ToList();
-            objs.AddRange(objs2);
+            var marks = highlightedMarks.ToList();
+            marks.AddRange(selectedMarks);
                 
 
 
-            _manager.Add(objs);
+            _manager.Add(marks);
         }
 
         public void Dispose()
